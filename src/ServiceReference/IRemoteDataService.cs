@@ -30,11 +30,8 @@ namespace KNmSolctBD.ServiceReference {
         [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_DataRequest(string ProviderName, object[] Data);
         
-        /// <summary>
-        /// There is no known-type attribute here, so an array result is deserialized only if the
-        /// contract knows the type from elsewhere.
-        /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmSolctWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmSolctWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmSolctWCF/AS_GetParams", ReplyAction="http://kactus/IKNmSolctWCF/AS_GetParamsResponse")]
