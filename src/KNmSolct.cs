@@ -19,7 +19,7 @@ namespace KNmSolctBD {
         
         /// <summary>
         /// Replaced by each Set_Appserver call, including the reconnect inside InicializaServer.
-        /// The old channel is not closed when it is replaced.
+        /// The old channel is aborted when it is replaced.
         /// </summary>
         private IRemoteDataService com;
         
@@ -50,9 +50,9 @@ namespace KNmSolctBD {
         }
         
         /// <summary>
-        /// Retries once after a reconnect on CommunicationException or TimeoutException. A second
-        /// failure escapes as a plain WCF exception, not as a COMException, since the retry sits
-        /// outside the try.
+        /// Retries once after a reconnect on CommunicationException. A timeout is not retried, since
+        /// the server may already have applied the delta. A second failure escapes as a plain WCF
+        /// exception, not as a COMException, since the retry sits outside the try.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData) {
             try {
@@ -77,13 +77,8 @@ namespace KNmSolctBD {
                 }
                 return result;
             }
-            catch (TimeoutException) {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null) {
-                    return DBNull.Value;
-                }
-                return result;
+            catch (TimeoutException ex) {
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
@@ -91,7 +86,7 @@ namespace KNmSolctBD {
         }
         
         /// <summary>
-        /// Retries once after reconnect on dropped connection or timeout, like AS_ApplyUpdates.
+        /// Retries once after reconnect on dropped connection or timeout.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData) {
             if (CommandText == null) {
@@ -415,8 +410,9 @@ namespace KNmSolctBD {
         }
         
         /// <summary>
-        /// Retries once after reconnect. The input is cast again in each retry branch because the
-        /// first cast's local variable is scoped to the try block.
+        /// Retries once after reconnect on a dropped connection. A timeout is not retried, since the
+        /// server may already have run the statement. The input is cast again in the retry branch
+        /// because the first cast's local variable is scoped to the try block.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError) {
             try {
@@ -437,13 +433,8 @@ namespace KNmSolctBD {
                 pDataOUT = dataOut;
                 return result;
             }
-            catch (TimeoutException) {
-                InicializaServer();
-                object[] dataIn = (object[])pDataIN;
-                object[] dataOut;
-                int result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return result;
+            catch (TimeoutException ex) {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);
@@ -471,6 +462,9 @@ namespace KNmSolctBD {
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<IRemoteDataService>(valueA, valueB).Channel;
         }
         
