@@ -11,7 +11,7 @@ namespace KNmSolctBD {
     [Guid("0C32C005-3F89-47DC-8598-A25D9185D8C2")]
     public interface IKNmSolct {
         
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string servicePath);
         
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         

@@ -36,9 +36,9 @@ namespace KNmSolctBD {
         /// <summary>
         /// Connection arguments from the last Set_Appserver call, reused on reconnect.
         /// </summary>
-        private string g_valueA;
+        private string g_server;
         
-        private string g_valueB;
+        private string g_servicePath;
         
         /// <summary>
         /// User-facing text sent on timeouts, and on dropped connections in methods that do not
@@ -447,7 +447,7 @@ namespace KNmSolctBD {
         /// null array. A failed relogin is reported as a COMException with the server's error text.
         /// </summary>
         private void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_servicePath);
             // A login result of 1 is treated as failure. A dropped connection during relogin
             // returns 0 and so passes, letting the retry fail on its own.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) {
@@ -459,13 +459,13 @@ namespace KNmSolctBD {
         /// Saves the arguments before creating the channel, so a later reconnect targets the same
         /// service even if channel creation fails.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string server, string servicePath) {
+            g_server = server;
+            g_servicePath = servicePath;
             if (com != null) {
                 ((IClientChannel)com).Abort();
             }
-            com = new KactusDiscovery.ServiceWrapper<IRemoteDataService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IRemoteDataService>(server, servicePath).Channel;
         }
         
         /// <summary>
