@@ -251,9 +251,8 @@ namespace KNmSolctBD {
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError) {
             try {
                 g_data_in = p_data_in;
-                object[] dataIn = (object[])p_data_in;
                 object[] dataOut;
-                int result = com.ProgramLogin(dataIn, out dataOut, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out dataOut, out p_txtError);
                 p_data_out = dataOut;
                 return result;
             }
@@ -347,9 +346,8 @@ namespace KNmSolctBD {
         
         public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT) {
             try {
-                object[] programa = (object[])pArrPrograma;
                 object[] dataOut;
-                com.BuscarPathProgramaArreglo(programa, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
                 pDataOUT = dataOut;
             }
             catch (FaultException ex) {
@@ -372,9 +370,7 @@ namespace KNmSolctBD {
         /// </summary>
         public int GenerarRMT(object pDataIN) {
             try {
-                object[] dataIn = (object[])pDataIN;
-                int result = com.GenerarRMT(dataIn);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex) {
                 throw new COMException(ex.Message);
@@ -392,8 +388,7 @@ namespace KNmSolctBD {
         
         public void AsignaEmpresa(object pDataIN) {
             try {
-                object[] dataIn = (object[])pDataIN;
-                com.AsignaEmpresa(dataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex) {
                 throw new COMException(ex.Message);
@@ -411,14 +406,12 @@ namespace KNmSolctBD {
         
         /// <summary>
         /// Retries once after reconnect on a dropped connection. A timeout is not retried, since the
-        /// server may already have run the statement. The input is cast again in the retry branch
-        /// because the first cast's local variable is scoped to the try block.
+        /// server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError) {
             try {
-                object[] dataIn = (object[])pDataIN;
                 object[] dataOut;
-                int result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
@@ -427,9 +420,8 @@ namespace KNmSolctBD {
             }
             catch (CommunicationException) {
                 InicializaServer();
-                object[] dataIn = (object[])pDataIN;
                 object[] dataOut;
-                int result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
